@@ -51,7 +51,7 @@ internal class Program
 
         for (int i = 1; i <= totalRounds; i++)
         {
-            var biTime = System.Diagnostics.Stopwatch.StartNew();
+            var roundTime = System.Diagnostics.Stopwatch.StartNew();
             try
             {
                 var game = new PdkGameMain(null) { BotMode = true };
@@ -101,14 +101,14 @@ internal class Program
                 if (File.Exists("output.txt")) File.Delete("output.txt");
 
                 completed++;
-                biTime.Stop();
+                roundTime.Stop();
                 // Progress is printed every 50 rounds and on the last one. The average includes
                 // failed rounds, e.g. 300s after round 50 gives 6.0s/round.
                 if (i % 50 == 0 || i == totalRounds)
                 {
                     Console.WriteLine($"[{DateTime.Now:HH:mm:ss}] {i}/{totalRounds} rounds | {errors} errors | " +
                         $"avg {sw.Elapsed.TotalSeconds / i:F1}s/round | " +
-                        $"last {biTime.ElapsedMilliseconds}ms");
+                        $"last {roundTime.ElapsedMilliseconds}ms");
                 }
             }
             catch (Exception ex)

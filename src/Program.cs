@@ -63,11 +63,11 @@ internal class Program
                 // 捕获 ISMCTS 思考输出（Console.Out 在游戏逻辑中被使用）
                 string ismctsFile = $"{logDir}/round_{i:D5}_ismcts.txt";
                 var origOut = Console.Out;
-                using (var ismctsSb = new StreamWriter(ismctsFile) { AutoFlush = true })
+                using (var ismctsWriter = new StreamWriter(ismctsFile) { AutoFlush = true })
                 {
                     // The game writes its ISMCTS reasoning to Console.Out, so the console is
                     // pointed at a per-round file while it plays.
-                    Console.SetOut(ismctsSb);
+                    Console.SetOut(ismctsWriter);
                     try
                     {
                         game.Test("");
